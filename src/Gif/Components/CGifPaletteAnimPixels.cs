@@ -99,6 +99,41 @@ namespace Gif.Components {
         }
 
         /// <summary>
+        /// Compile the frame's own palette table from its 24 bits per pixel RGB data.
+        /// </summary>
+        /// <param name="imagePixelRGB">The 24 bits per pixel RGB image source data.</param>
+        /// <returns>The frame's colours in first-seen order when there are 256 or fewer, else the 256 most-used.</returns>
+        private byte [] CreatePaletteRGB ( byte [] imagePixelRGB )
+        {
+            // Every frame starts from an empty buffer: nPalUsed counts its used bytes.
+            int nPalUsed = 0 ;
+            for(int i=0; i+2<imagePixelRGB.Length; i += 3)
+            {
+                byte r = imagePixelRGB[i];
+                byte g = imagePixelRGB[i+1];
+                byte b = imagePixelRGB[i+2];
+
+                int found = FindPaletteIndexExact ( r, g, b, m_paletteRGBBuf, nPalUsed ) ;
+                if ( found != -1 )
+                    m_paletteRGBBufCount [found/3] ++ ;
+                else if ( nPalUsed < PALBUF_COUNT * 3 )
+                {
+                    // Colours met once the buffer is full are not counted.
+                    m_paletteRGBBuf [nPalUsed] = r ;
+                    m_paletteRGBBuf [nPalUsed + 1] = g ;
+                    m_paletteRGBBuf [nPalUsed + 2] = b ;
+                    m_paletteRGBBufCount [nPalUsed/3] = 1 ;
+                    nPalUsed += 3 ;
+                }
+            }
+
+            if ( nPalUsed <= 256 * 3 )
+                return MakePaletteDirect ( m_paletteRGBBuf, nPalUsed ) ;
+
+            return MakePaletteMostUsed ( m_paletteRGBBuf, m_paletteRGBBufCount, nPalUsed, 256 * 3 ) ;
+        }
+
+        /// <summary>
         /// Find the exact palette entry that equal to a RGB color value.
         /// </summary>
         /// <param name="r">The red value.</param>
