@@ -50,7 +50,7 @@ namespace AnimPixel
             this.m_nColMemSz = 4;
             this.m_dataWidth = m_data.Width;
 
-            m_ptrDataBase = (byte*) (void*) m_data.Scan0;
+            m_ptrDataBase = (byte*) m_data.Scan0;
             m_ptrDataCur = m_ptrDataBase;
         }
 
@@ -96,7 +96,7 @@ namespace AnimPixel
         /// </summary>
         unsafe public void NextRow()
         {
-            m_ptrDataCur += m_nRowMemSz - m_dataWidth * 4;
+            m_ptrDataCur += m_nRowMemSz - m_dataWidth * m_nColMemSz;
         }
 
         /// <summary>
