@@ -177,14 +177,12 @@ namespace Gif.Components {
         /// <param name="pal">The palette table.</param>
         private int FindPaletteIndexNear ( byte r, byte g, byte b, byte [] pal )
         {
-            int nPalUsed = pal.Length ;
-
             int nFound = -1 ;
             // Starts at int.MaxValue so the first entry always becomes the candidate; the largest
             // possible distance is 3*255*255 = 195075, well inside int range.
-            int diff = 0x7fFFffFF ;
+            int diff = int.MaxValue ;
 
-            for(int i=0; i<nPalUsed; i += 3)
+            for(int i=0; i<pal.Length; i += 3)
             {
                 // The differences are ints and can be negative; squaring below removes the sign.
                 int r0 = r - pal[i];
